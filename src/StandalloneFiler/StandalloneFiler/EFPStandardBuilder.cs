@@ -178,7 +178,7 @@ namespace Syvetix.StandAloneFiler
             }
         }
 
-        public static XmlDataProvider.XmlDataProvider LoadDataProviderFromDisk(string jurisdiction, string type, string filePath)
+        public static XmlDataProvider LoadDataProviderFromDisk(string jurisdiction, string type, string filePath)
         {
             if (!File.Exists(filePath))
                 return null;
@@ -202,7 +202,7 @@ namespace Syvetix.StandAloneFiler
                     }
                 }
             }
-            return new XmlDataProvider.XmlDataProvider(fileBytes);
+            return new XmlDataProvider(fileBytes);
         }
 
         public BuildResult EditAndBuild(AtlasEFiling eFiling, IDataProvider dataProvider, FilingInfoDelegate callback, string outputDirectory, string editorCacheDirectory, bool isThirdParty)
