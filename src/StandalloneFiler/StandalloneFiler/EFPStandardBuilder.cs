@@ -193,7 +193,7 @@ namespace Syvetix.StandAloneFiler
                         int bytesRead = 0;
                         do
                         {
-                            bytesRead = gz.Read(uncompressedBytes, 0, 4096);
+                            bytesRead = gz.Read(uncompressedBytes, 0, uncompressedBytes.Length);
                             if (bytesRead > 0)
                                 ms.Write(uncompressedBytes, 0, bytesRead);
                         }
