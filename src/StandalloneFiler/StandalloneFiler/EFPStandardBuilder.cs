@@ -207,9 +207,9 @@ namespace Syvetix.StandAloneFiler
 
         public BuildResult EditAndBuild(AtlasEFiling eFiling, IDataProvider dataProvider, FilingInfoDelegate callback, string outputDirectory, string editorCacheDirectory, bool isThirdParty)
         {
-            var cachePath = System.IO.Path.Combine(editorCacheDirectory, "edited.out.xml");
+            var cachePath = Path.Combine(editorCacheDirectory, "edited.out.xml");
 
-            if (System.IO.File.Exists(cachePath))
+            if (File.Exists(cachePath))
             {
                 var loaded = EFPStandardBuilder.LoadDataProviderFromDisk(eFiling.Jurisdiction, eFiling.Type, cachePath);
                 if (loaded != null)
